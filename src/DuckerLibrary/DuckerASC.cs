@@ -348,6 +348,10 @@ namespace DuckerLibrary
 
         public void Unregister()
         {
+            if (p != null)
+                p.Exited -= P_Exited;
+            if (_asc != null)
+                _asc.UnRegisterEventClient(_aseh);
         }
 
         public TemplateDASC GetTemplate()
