@@ -79,7 +79,9 @@ namespace Tests
                     Assert.Equal(0.7f, Find<CustomTrackBar>(live).LeftVal);
                     Assert.True(Find<CustomTrackBar>(live).TwoButtons);
 
-                    list.addTrigger(new Trigger(sb));
+                    Trigger taker = new Trigger(sb);
+                    taker.SetRealTemplate(sb.GetTemplate());
+                    list.addTrigger(taker);
                     Assert.Equal(3, list._controlList.Count);
                     Assert.Same(sb, template.Source);
 
@@ -123,7 +125,9 @@ namespace Tests
                     Assert.True(sa.Target && mic.Target);
                     list.setVolumes();
 
-                    list.addTarget(new Target(sb));
+                    Target taker = new Target(sb);
+                    taker.SetRealTemplate(sb.GetTemplate());
+                    list.addTarget(taker);
                     Assert.Equal(3, list._controlList.Count);
                     Assert.Same(sb, template.Source);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using DuckerLibrary;
+using Functions = DuckerLibrary.Functions;
 using System.Linq;
 
 namespace SelviTec
