@@ -38,6 +38,8 @@ namespace Tests
                 File.Copy("/bin/sleep", exe);
             Process p = Process.Start(exe, "600");
             _processes.Add(p);
+            // Until the child has started the copy, its name reads as the parent's or as a path.
+            WaitUntil(() => { using (Process q = Process.GetProcessById(p.Id)) return q.ProcessName == name; });
             return p.Id;
         }
 
