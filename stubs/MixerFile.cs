@@ -129,6 +129,16 @@ namespace NAudio.CoreAudioApi
         }
 
         /// <summary>
+        /// Reads the file first, so that a volume changed in it is what a read returns at once,
+        /// as in Windows' mixer, before the program can write over it.
+        /// </summary>
+        public float GetVolume(MixerItem item)
+        {
+            Refresh();
+            return item.Volume;
+        }
+
+        /// <summary>
         /// Reads the file first, so that a change made to it since the last read is not written
         /// over, then writes the new volume into the item's line.
         /// </summary>

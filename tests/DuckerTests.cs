@@ -225,6 +225,15 @@ namespace Tests
                 targ.MaxVolume = 0.6f;
                 int changes = 0;
                 targ.MinMaxChanged += sender => changes++;
+                // After a duck, FadeIn sets the volume on every tick: the change in the file must win.
+                targ.Target = true;
+                ducker.Settings.TriggerDuckFunction.Length = 300;
+                ducker.Settings.HotkeyPTD = new KeyData { Key = Keys.F8 };
+                ducker.InitializePhase2();
+                MixerFixture.Send(WM_KEYDOWN, (long)Keys.F8);
+                Assert.True(MixerFixture.TickUntil(ducker, () => targ.Volume == 0.4f));
+                MixerFixture.Send(WM_KEYUP, (long)Keys.F8);
+                Assert.True(MixerFixture.TickUntil(ducker, () => targ.Volume == 0.5f));
 
                 mixer.Write("playback spk Speakers", "session " + target + " 0.9 0.5");
                 Assert.True(MixerFixture.TickUntil(ducker, () => targ.OriginalVolume == 0.9f));
@@ -233,6 +242,8 @@ namespace Tests
                 Assert.True(MixerFixture.TickUntil(ducker, () => targ.OriginalVolume == 0.2f));
                 Assert.Equal(0.2f, targ.MinVolume);
                 Assert.Equal(2, changes);
+                Assert.Equal(0.2f, mixer.Volume("session " + target));
+                ducker.UnRegister();
             }
         }
 
