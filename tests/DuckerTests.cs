@@ -222,6 +222,10 @@ namespace Tests
                 Ducker ducker = mixer.NewDucker();
                 DuckerASC targ = Session(ducker, target);
                 targ.MinVolume = 0.4f;
+                // A range narrowed below the volume and widened again keeps the original volume.
+                targ.MaxVolume = 0.45f;
+                MixerFixture.Tick(ducker, 50);
+                Assert.Equal(0.45f, mixer.Volume("session " + target));
                 targ.MaxVolume = 0.6f;
                 int changes = 0;
                 targ.MinMaxChanged += sender => changes++;

@@ -910,6 +910,7 @@ namespace DuckerLibrary
                 // Reapplies the clamp right away, so a new limit moves the current session volume
                 // into range.
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 
@@ -926,6 +927,7 @@ namespace DuckerLibrary
             {
                 _maxVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 

@@ -100,6 +100,7 @@ namespace DuckerLibrary
             {
                 _minVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 
@@ -110,6 +111,7 @@ namespace DuckerLibrary
             {
                 _maxVol = value;
                 Volume = Limit(_levelCur);
+                _levelCur = Volume;
             }
         }
 
