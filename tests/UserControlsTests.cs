@@ -55,7 +55,8 @@ namespace Tests
             using (MixerFixture mixer = new MixerFixture())
             {
                 int a = mixer.Start("a-app"), b = mixer.Start("b-app");
-                mixer.Write("playback spk Speakers", "session " + a + " 1 0.4", "session " + b + " 1 0", "capture mic 1 0.2 Mic");
+                string[] lines = { "playback spk Speakers", "session " + a + " 1 0.4", "session " + b + " 1 0", "capture mic 1 0.2 Mic" };
+                mixer.Write(lines);
                 Ducker ducker = mixer.NewDucker();
                 DuckerASC sa = Session(ducker, a), sb = Session(ducker, b);
                 Microphone mic = ducker.Mics[0];
@@ -83,6 +84,12 @@ namespace Tests
                     taker.SetRealTemplate(sb.GetTemplate());
                     list.addTrigger(taker);
                     Assert.Equal(3, list._controlList.Count);
+                    Assert.Same(sb, template.Source);
+                    // Once taken over, the panel stays with its source.
+                    int b2 = mixer.Start("b-app");
+                    mixer.Write(lines.Concat(new[] { "session " + b2 + " 1 0" }).ToArray());
+                    Assert.True(MixerFixture.WaitUntil(() => ducker.AudioSessions.Any(s => s.ProcessID == b2)));
+                    list.addTrigger(new Trigger(Session(ducker, b2)));
                     Assert.Same(sb, template.Source);
 
                     Mouse(Find<CloseButton>(micPanel), "Click", 5, 5);

@@ -13,8 +13,8 @@ namespace UserControls
         private Microphone _mic;
         private TemplateDASC _template;
         /// <summary>
-        /// True for panels built from a template, and for live panels after their process closes;
-        /// TriggerList only lets a new source attach to a panel where this is true.
+        /// True for panels built from a template, and for live panels after their process closes,
+        /// until a source attaches; TriggerList only lets a new source attach where this is true.
         /// </summary>
         private bool _isTemplate;
 
@@ -84,6 +84,7 @@ namespace UserControls
 
             if (_asc != null)
             {
+                _isTemplate = false;
                 // Flags the session as a trigger for as long as the panel exists; SetFalse clears
                 // it on removal.
                 _asc.Trigger = true;
@@ -111,6 +112,7 @@ namespace UserControls
 
             if (_mic != null)
             {
+                _isTemplate = false;
                 _mic.Trigger = true;
                 this.onOffButton1.IsOn = _mic.TriggerOn;
                 this.label1.Text = _mic.Name;
