@@ -133,7 +133,7 @@ namespace NAudio.CoreAudioApi
 
         public float MasterVolumeLevelScalar
         {
-            get { return _item.Mixer.GetVolume(_item); }
+            get { _item.Mixer.Refresh(); return _item.Volume; }
             set { _item.Mixer.SetVolume(_item, value); }
         }
     }
@@ -146,7 +146,7 @@ namespace NAudio.CoreAudioApi
 
         public float Volume
         {
-            get { return _item.Mixer.GetVolume(_item); }
+            get { _item.Mixer.Refresh(); return _item.Volume; }
             set { _item.Mixer.SetVolume(_item, value); }
         }
     }

@@ -120,22 +120,16 @@ namespace NAudio.CoreAudioApi
                 _clients.Add(client);
         }
 
-        private void Refresh()
+        /// <summary>
+        /// Applies the file when it has changed. The volume getters call it first, so that a volume
+        /// changed in the file is what a read returns at once, as in Windows' mixer.
+        /// </summary>
+        public void Refresh()
         {
             List<Action> raised;
             lock (_sync)
                 raised = Read();
             raised.ForEach(a => a());
-        }
-
-        /// <summary>
-        /// Reads the file first, so that a volume changed in it is what a read returns at once,
-        /// as in Windows' mixer, before the program can write over it.
-        /// </summary>
-        public float GetVolume(MixerItem item)
-        {
-            Refresh();
-            return item.Volume;
         }
 
         /// <summary>
