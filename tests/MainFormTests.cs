@@ -114,12 +114,19 @@ namespace Tests
                 MainForm form = Start(mixer);
                 Ducker ducker = DuckerOf(form);
 
+                Session(ducker, target).DefaultTrigger = true;
+                bool[] modes = null;
                 WhenOpen(f => f is NewTrigger, dialog =>
                 {
+                    // Each source picked shows its own mode: Default, then Advanced.
+                    Find<ComboBox>(dialog, "comboBox1").SelectedItem = Session(ducker, target);
+                    bool shownDefault = Find<RadioButton>(dialog, "radioButton1").Checked;
                     Find<ComboBox>(dialog, "comboBox1").SelectedItem = Session(ducker, trigger);
+                    modes = new[] { shownDefault, Find<RadioButton>(dialog, "radioButton2").Checked };
                     Find<Button>(dialog, "button1").PerformClick();
                 });
                 Find<Button>(form, "buttonAddTrigger").PerformClick();
+                Assert.Equal(new[] { true, true }, modes);
                 WhenOpen(f => f.Text == "New Target", dialog =>
                 {
                     Find<ComboBox>(dialog, "comboBoxTarget").SelectedItem = Session(ducker, target);

@@ -490,6 +490,9 @@ namespace SelviTec
                     this.customTrackBar1.LeftVal = t.TriggerThreshold;
 
                     this.checkBoxDynamic.Checked = t.DynamicOn;
+                    // The mode is shown for the new source, as NewTrigger_Load does for the first.
+                    this.radioButton1.Checked = t.DefaultTrigger;
+                    this.radioButton2.Checked = !t.DefaultTrigger;
                     this.asRbox1.Function = t.Function;
                     this.abox1.Function = t.PeakFunction;
                     peakSmoothingControl1.SetFilter(t.Filter);
@@ -505,6 +508,8 @@ namespace SelviTec
                     this.customTrackBar1.LeftVal = t.TriggerThreshold;
 
                     this.checkBoxDynamic.Checked = t.DynamicOn;
+                    this.radioButton1.Checked = t.DefaultTrigger;
+                    this.radioButton2.Checked = !t.DefaultTrigger;
                     this.asRbox1.Function = t.Function;
                     this.abox1.Function = t.PeakFunction;
                     peakSmoothingControl1.SetFilter(t.Filter);
