@@ -91,6 +91,12 @@ namespace NAudio.CoreAudioApi
             _mixer.Register(client);
             return 0;
         }
+
+        public int UnregisterEndpointNotificationCallback(IMMNotificationClient client)
+        {
+            _mixer.Unregister(client);
+            return 0;
+        }
     }
 
     public class MMDeviceCollection : IEnumerable<MMDevice>

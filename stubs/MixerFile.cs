@@ -120,6 +120,12 @@ namespace NAudio.CoreAudioApi
                 _clients.Add(client);
         }
 
+        public void Unregister(IMMNotificationClient client)
+        {
+            lock (_sync)
+                _clients.Remove(client);
+        }
+
         /// <summary>
         /// Applies the file when it has changed. The volume getters call it first, so that a volume
         /// changed in the file is what a read returns at once, as in Windows' mixer.

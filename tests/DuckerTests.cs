@@ -194,6 +194,9 @@ namespace Tests
                 Assert.True(MixerFixture.WaitUntil(() => closed == targ));
                 Assert.True(MixerFixture.WaitUntil(() => mixer.Volume("session " + target) == 0.8f));
                 Assert.DoesNotContain(targ, ducker.AudioSessions);
+                Assert.True(MixerFixture.WaitUntil(() => targ.ProcessID == -1));
+                Assert.EndsWith("(Expired)", targ.ToString());
+                Assert.Equal("", targ.SessionIdentifier);
 
                 TemplateDASC late = trig.GetTemplate();
                 late.SessionIdentifier = "spk|late-app";

@@ -195,6 +195,7 @@ namespace DuckerLibrary
 
         #region Hotkeys        
         bool _duckHotkeyPressed = false;
+        bool _toggleHotkeyPressed = false;
         void HookManager_KeyDown(KeyEventArgs e)
         {
             // The push-to-duck flag is a level, not an edge: it stays true until the matching key
@@ -204,10 +205,10 @@ namespace DuckerLibrary
                 _duckHotkeyPressed = true;
             }
 
-            if (KeydataEqualsEvent(_set.HotkeyToggleOnOff, e))
+            // Key auto-repeat sends more key downs while the key is held: only the first flips.
+            if (KeydataEqualsEvent(_set.HotkeyToggleOnOff, e) && !_toggleHotkeyPressed)
             {
-                // The toggle flips on every matching key down, so key auto-repeat while held can
-                // flip it again.
+                _toggleHotkeyPressed = true;
                 Ducking = !Ducking;
 
                 if (DuckingChanged != null)
@@ -221,6 +222,9 @@ namespace DuckerLibrary
             {
                 _duckHotkeyPressed = false;
             }
+
+            if (_set.HotkeyToggleOnOff != null && e.KeyCode == _set.HotkeyToggleOnOff.Key)
+                _toggleHotkeyPressed = false;
         }
 
         void HookManager2_MouseUp(MouseEventArgs e)
@@ -465,6 +469,7 @@ namespace DuckerLibrary
             // Hook and _ncep exist only after InitializePhase2.
             Hook.Dispose();
             _ncep.Unhook();
+            _enum.UnregisterEndpointNotificationCallback(_notificationClient);
         }
 
         /// <summary>

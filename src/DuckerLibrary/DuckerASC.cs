@@ -120,8 +120,9 @@ namespace DuckerLibrary
             }
             set
             {
-                // The event fires before the new value is stored, so handlers still read the old
-                // threshold. Exceptions thrown by handlers are swallowed.
+                // The value is stored before the event fires, so handlers read the new threshold.
+                // Exceptions thrown by handlers are swallowed.
+                _triggerThreshold = value;
                 if (ThresholdChanged != null)
                 {
                     try
@@ -130,7 +131,6 @@ namespace DuckerLibrary
                     }
                     catch (Exception) { }
                 }
-                _triggerThreshold = value;
             }
         }
         /// <summary>
@@ -340,8 +340,7 @@ namespace DuckerLibrary
                 ReturnOriginalVolume();
             }
             catch(Exception e1) { Logger.Log.AddEntry(Name + "couldn't return original volume: " + e1.Message); }
-            // After this point _asc is null. Members that check for null return defaults, but
-            // SessionIdentifier, PreciseIdentifier and ToString dereference it.
+            // After this point _asc is null, and members that read it return defaults.
             _asc.Dispose();
             _asc = null;
         }
@@ -974,13 +973,13 @@ namespace DuckerLibrary
 
         public string SessionIdentifier {
             get {
-                return _asc.GetSessionIdentifier;
+                return _asc != null ? _asc.GetSessionIdentifier : "";
             }
         }
 
         public string PreciseIdentifier {
             get {
-                return _asc.GetSessionIdentifier + _asc.GetSessionInstanceIdentifier;
+                return _asc != null ? _asc.GetSessionIdentifier + _asc.GetSessionInstanceIdentifier : "";
             }
         }
 
@@ -1092,7 +1091,8 @@ namespace DuckerLibrary
 
             display += " " + Name;
 
-            switch (_asc.State)
+            // A session whose process has exited is shown as Expired.
+            switch (_asc != null ? _asc.State : AudioSessionState.AudioSessionStateExpired)
             {
                 case AudioSessionState.AudioSessionStateInactive:
                     display += " (Inactive)";

@@ -79,7 +79,7 @@ namespace DuckerLibrary
 
 			// Main
 			DisplayName = _asc.ProcessName;
-			SessionIdentifier = _asc.ASC.GetSessionIdentifier;
+			SessionIdentifier = _asc.SessionIdentifier;
 			isMicrophone = false;
 			Trigger = _asc.Trigger;
 			Target = _asc.Target;
