@@ -1,6 +1,8 @@
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DuckerLibrary;
 using UserControls;
@@ -92,13 +94,35 @@ namespace Tests
                     list.addTrigger(new Trigger(Session(ducker, b2)));
                     Assert.Same(sb, template.Source);
 
+                    // A panel removed on another thread; the list's scroll bar goes with it.
+                    Trigger other = new Trigger(new TemplateDASC(sb.GetTemplate()) { SessionIdentifier = "spk|other-app" });
+                    list.addTrigger(other);
+                    Assert.True(list.ScrollBarVisible);
+                    Control.CheckForIllegalCrossThreadCalls = true;
+                    try
+                    {
+                        Task removal = Task.Run(() => other.Remove());
+                        Assert.True(MixerFixture.WaitUntil(() => removal.IsCompleted));
+                        removal.Wait();
+                    }
+                    finally { Control.CheckForIllegalCrossThreadCalls = false; }
+                    Assert.False(list.ScrollBarVisible);
+                    Assert.Equal(3, list._controlList.Count);
+
                     Mouse(Find<CloseButton>(micPanel), "Click", 5, 5);
                     Assert.False(mic.Trigger);
                     Assert.DoesNotContain(micPanel, list._controlList);
 
+                    // The panel changes on its own thread, once that thread handles its messages.
+                    Image icon = Find<PictureBoxWI>(live).Image;
                     mixer.Kill(a);
+                    Thread.Sleep(500);
+                    Assert.Same(icon, Find<PictureBoxWI>(live).Image);
                     Assert.True(MixerFixture.WaitUntil(() => live.IsTemplate));
                     Assert.IsType<TemplateDASC>(live.Source);
+                    Assert.NotSame(icon, Find<PictureBoxWI>(live).Image);
+                    // A panel made for a session whose process has exited.
+                    Assert.NotNull(Find<PictureBoxWI>(new Trigger(sa)).Image);
 
                     list.ClearTriggers();
                     Assert.Empty(list._controlList);
@@ -113,7 +137,8 @@ namespace Tests
             using (MixerFixture mixer = new MixerFixture())
             {
                 int a = mixer.Start("a-app"), b = mixer.Start("b-app");
-                mixer.Write("playback spk Speakers", "session " + a + " 0.5 0.4", "session " + b + " 1 0", "capture mic 1 0.2 Mic");
+                string[] lines = { "playback spk Speakers", "session " + a + " 0.5 0.4", "session " + b + " 1 0", "capture mic 1 0.2 Mic" };
+                mixer.Write(lines);
                 Ducker ducker = mixer.NewDucker();
                 DuckerASC sa = Session(ducker, a), sb = Session(ducker, b);
                 Microphone mic = ducker.Mics[0];
@@ -160,9 +185,18 @@ namespace Tests
                     Mouse(Find<CloseButton>(micPanel), "Click", 5, 5);
                     Assert.False(mic.Target);
                     Assert.Equal(2, list._controlList.Count);
+                    // The removed row no longer follows its microphone's range.
+                    mic.MaxVolume = 0.5f;
+                    mixer.Write(lines[0], lines[1], lines[2], "capture mic 0.9 0.2 Mic");
+                    Assert.True(MixerFixture.TickUntil(ducker, () => mic.MaxVolume == 0.9f));
+                    Assert.Equal(1f, micPanel.Controls.OfType<PeakBar>().Single(p => p.Type == PeakBarType.VolumeBar).Max);
 
+                    Image icon = Find<PictureBoxWI>(live).Image;
                     mixer.Kill(a);
+                    Thread.Sleep(500);
+                    Assert.Same(icon, Find<PictureBoxWI>(live).Image);
                     Assert.True(MixerFixture.WaitUntil(() => live.IsTemplate));
+                    Assert.NotSame(icon, Find<PictureBoxWI>(live).Image);
                     list.ClearTargets();
                     Assert.Empty(list._controlList);
                 }
@@ -250,7 +284,12 @@ namespace Tests
             RotaryButton knob = new RotaryButton();
             using (Show(knob))
             {
+                Rectangle painted = Rectangle.Empty;
+                knob.Paint += (sender, e) => painted = e.ClipRectangle;
                 knob.Value = 300;
+                Application.DoEvents();
+                // The whole knob is drawn again for a value set from code.
+                Assert.Equal(knob.ClientRectangle, painted);
                 int changed = -1;
                 knob.Changed += (sender, value) => changed = value;
                 Point origin = knob.PointToScreen(new Point(80, 80));

@@ -124,6 +124,8 @@ namespace UserControls
             {
                 label1.Visible = true;
             }
+            // The knob is scaled to the whole control, so all of it is drawn again.
+            Invalidate();
         }
 
         private void RotaryButton_Load(object sender, EventArgs e)
@@ -196,6 +198,8 @@ namespace UserControls
         {
             label1.Text = (100 * _value / MaxValue).ToString();
             label1.Location = new Point(this.Width / 2 - label1.Width / 2, this.Height / 2 - label1.Height / 2);
+            // The arc and the indicator follow the value at the next paint.
+            Invalidate();
         }
 
         private void CalculateAndDraw()

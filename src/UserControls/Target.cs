@@ -193,10 +193,11 @@ namespace UserControls
                 // privilege boundaries; any failure falls back to the speaker icon.
                 using (Process p = Process.GetProcessById(_asc.ProcessID))
                 {
-                    Icon icon;
-                    icon = Icon.ExtractAssociatedIcon(p.MainModule.FileName);
-                    if (icon != null)
-                        pictureBoxWI1.Image = icon.ToBitmap();
+                    using (Icon icon = Icon.ExtractAssociatedIcon(p.MainModule.FileName))
+                    {
+                        if (icon != null)
+                            pictureBoxWI1.Image = icon.ToBitmap();
+                    }
                 }
             }
             catch (Exception)
@@ -339,10 +340,15 @@ namespace UserControls
             if (_asc != null)
             {
                 _asc.Target = false;
+                // The removed row no longer follows its source.
+                _asc.NameChanged -= _asc_NameChanged;
+                _asc.ProcessClosed -= _asc_ProcessClosed;
+                _asc.MinMaxChanged -= _asc_MinMaxChanged;
             }
             else if (_mic != null)
             {
                 _mic.Target = false;
+                _mic.MinMaxChanged -= _mic_MinMaxChanged;
             }
             if (_template != null)
             {
@@ -365,13 +371,12 @@ namespace UserControls
         /// </summary>
         private void _asc_ProcessClosed(DuckerASC dasc)
         {
-            _asc = null;
-            _isTemplate = true;
-            pictureBoxWI1.Image = Properties.Resources.na;
-            // Only the label change is marshalled here, while the image assignment above runs on
-            // the caller's thread.
+            // Marshalled to the UI thread, where Tick reads _asc and the controls live.
             InvokeAction(() =>
             {
+                _asc = null;
+                _isTemplate = true;
+                pictureBoxWI1.Image = Properties.Resources.na;
                 // Assumes a template has been supplied.
                 label1.Text = _template.DisplayName;
             });

@@ -193,14 +193,14 @@ namespace UserControls
         /// </summary>
         private void _asc_ProcessClosed(DuckerASC dasc)
         {
-            _asc = null;
-
-            _isTemplate = true;
-
-            pictureBoxWI1.Image = Properties.Resources.na;
-
-            // The label change is marshalled because this handler may run off the UI thread.
+            // Marshalled because this handler may run off the UI thread, where setPeak reads _asc.
             InvokeAction(new System.Action(() => {
+                _asc = null;
+
+                _isTemplate = true;
+
+                pictureBoxWI1.Image = Properties.Resources.na;
+
                 label1.Text = _template.DisplayName;
             }));
 
@@ -257,18 +257,19 @@ namespace UserControls
         /// </summary>
         private void SetPicture()
         {
-            using (var pr = Process.GetProcessById(_asc.ProcessID))
+            // Inside the try, since a process that has already exited is not found.
+            try
             {
-                try
+                using (var pr = Process.GetProcessById(_asc.ProcessID))
+                using (Icon ico = Icon.ExtractAssociatedIcon(pr.MainModule.FileName))
                 {
-                    Icon ico = Icon.ExtractAssociatedIcon(pr.MainModule.FileName);
                     if (ico != null)
                         pictureBoxWI1.Image = ico.ToBitmap();
                 }
-                catch (Exception ex)
-                {
-                    pictureBoxWI1.Image = Properties.Resources.speaker;
-                }
+            }
+            catch (Exception ex)
+            {
+                pictureBoxWI1.Image = Properties.Resources.speaker;
             }
         }
 
@@ -335,6 +336,9 @@ namespace UserControls
             if (_asc != null)
             {
                 _asc.Trigger = false;
+                // The removed panel no longer follows the session.
+                _asc.ProcessClosed -= _asc_ProcessClosed;
+                _asc.NameChanged -= _asc_NameChanged;
             }
             else if (_mic != null)
             {

@@ -49,11 +49,10 @@ namespace UserControls
 
         public void RemoveControl(UserControl c)
         {
-            // Can be called from any thread. Only the change to the control collection is
+            // Can be called from any thread. The changes to the lists and the layout are
             // marshalled to the UI thread.
-            _controlList.Remove(c);
-
             InvokeAction(new System.Action(() => {
+                _controlList.Remove(c);
                 this.panel1.Controls.Remove(c);
             }));
 
@@ -198,10 +197,12 @@ namespace UserControls
         private void PanelSizeCheck()
         {
             // A visible scroll bar narrows the panel so the two never overlap.
-            if (this.vScrollBar1.Visible)
-                this.panel1.Width = this.Width - this.vScrollBar1.Width - 8;
-            else
-                this.panel1.Width = this.Width - 6;
+            InvokeAction(new System.Action(() => {
+                if (this.vScrollBar1.Visible)
+                    this.panel1.Width = this.Width - this.vScrollBar1.Width - 8;
+                else
+                    this.panel1.Width = this.Width - 6;
+            }));
         }
 
         private void panel1_Paint(object sender, PaintEventArgs e)
