@@ -371,6 +371,10 @@ namespace UserControls
         /// </summary>
         private void _asc_ProcessClosed(DuckerASC dasc)
         {
+            // The row no longer follows the exited session.
+            dasc.NameChanged -= _asc_NameChanged;
+            dasc.ProcessClosed -= _asc_ProcessClosed;
+            dasc.MinMaxChanged -= _asc_MinMaxChanged;
             // Marshalled to the UI thread, where Tick reads _asc and the controls live.
             InvokeAction(() =>
             {

@@ -193,6 +193,9 @@ namespace UserControls
         /// </summary>
         private void _asc_ProcessClosed(DuckerASC dasc)
         {
+            // The panel no longer follows the exited session.
+            dasc.ProcessClosed -= _asc_ProcessClosed;
+            dasc.NameChanged -= _asc_NameChanged;
             // Marshalled because this handler may run off the UI thread, where setPeak reads _asc.
             InvokeAction(new System.Action(() => {
                 _asc = null;
