@@ -118,12 +118,12 @@ namespace DuckerLibrary
             {
                 _microphones[i].LoadDefaults(_set);
             }
-            foreach (DuckerASM session in _asmList)
+            foreach (DuckerASM enumerator in _asmList)
             {
                 // The session manager is handed the settings before its defaults are loaded, so
                 // defaults read the current object.
-                session.SetSettings(_set);
-                session.LoadDefaults(_set);
+                enumerator.SetSettings(_set);
+                enumerator.LoadDefaults(_set);
             }
         }
 
@@ -312,12 +312,12 @@ namespace DuckerLibrary
             return false;
         }
 
-        private bool KeydataEqualsEvent(KeyData kd, MouseEventArgs kea)
+        private bool KeydataEqualsEvent(KeyData kd, MouseEventArgs mea)
         {
             try
             {
-                if (kd != null && kea != null)
-                    if (kea.Button.Equals(kd.MouseButtons))
+                if (kd != null && mea != null)
+                    if (mea.Button.Equals(kd.MouseButtons))
                         return true;
             }
             catch (Exception e) { }
@@ -348,24 +348,22 @@ namespace DuckerLibrary
         /// </summary>
         public void Tick()
         {
-            int i;
-            for (i = 0; i < _asmList.Count; i++)
+            for (int i = 0; i < _asmList.Count; i++)
             {
                 // Audio & Hotkey Logic
                 _asmList[i].Logic();
             }
 
-            int j;
-            for (j = 0; j < _microphones.Count; j++)
+            for (int i = 0; i < _microphones.Count; i++)
             {
                 // Mic Logic
-                if (_microphones[j].DefaultTrigger)
-                    _microphones[j].PeakLogic(_set.TriggerPeakFunction);
+                if (_microphones[i].DefaultTrigger)
+                    _microphones[i].PeakLogic(_set.TriggerPeakFunction);
                 else
-                    _microphones[j].PeakLogic();
+                    _microphones[i].PeakLogic();
 
                 // Interrupt Logic
-                _microphones[j].CheckInterrupt();
+                _microphones[i].CheckInterrupt();
             }
 
             // Rebuilt every tick, so a source that stops triggering simply drops out on the next
@@ -377,36 +375,35 @@ namespace DuckerLibrary
                 currentDuckFunctions.Add(_set.TriggerDuckFunction);
 
             // Get all DuckFunctions from AudioSessions
-            for (int j2 = 0; j2 < _asmList.Count; j2++)
+            for (int i = 0; i < _asmList.Count; i++)
             {
-                currentDuckFunctions.AddRange(_asmList[j2].GetDuckFunctions());
+                currentDuckFunctions.AddRange(_asmList[i].GetDuckFunctions());
             }
 
             // Get all DuckFunctions from microphone
-            int k;
-            for (k = 0; k < _microphones.Count; k++)
+            for (int i = 0; i < _microphones.Count; i++)
             {
                 // A microphone adds a duck function only when its level is over threshold and both
                 // trigger flags are set.
-                if (_microphones[k].ThresholdExeeded() && _microphones[k].Trigger && _microphones[k].TriggerOn)
+                if (_microphones[i].ThresholdExeeded() && _microphones[i].Trigger && _microphones[i].TriggerOn)
                 {
                     // Use default TriggerDuckFunction if scanned is using it. Dirty Fix...  
-                    if (_microphones[k].DefaultTrigger)
+                    if (_microphones[i].DefaultTrigger)
                         currentDuckFunctions.Add(_set.TriggerDuckFunction);
                     else
-                        currentDuckFunctions.Add(_microphones[k].GetDuckFunction());
+                        currentDuckFunctions.Add(_microphones[i].GetDuckFunction());
                 }
             }
 
             // Remove all null DuckFunctions
-            for (int j4 = 0; j4 < currentDuckFunctions.Count; j4++)
+            for (int i = 0; i < currentDuckFunctions.Count; i++)
             {
                 // Removing in place shifts later entries down, so the index steps back to avoid
                 // skipping the next one.
-                if (currentDuckFunctions[j4] == null)
+                if (currentDuckFunctions[i] == null)
                 {
-                    currentDuckFunctions.RemoveAt(j4);
-                    j4--;
+                    currentDuckFunctions.RemoveAt(i);
+                    i--;
                 }
             }
 
@@ -415,28 +412,27 @@ namespace DuckerLibrary
             if (_ducking)
             {
                 // Handle AudioSessions
-                for (int j5 = 0; j5 < _asmList.Count; j5++)
+                for (int i = 0; i < _asmList.Count; i++)
                 {
-                    _asmList[j5].Duck(currentDuckFunctions);
+                    _asmList[i].Duck(currentDuckFunctions);
                 }
 
                 // Handle Microphones
-                int j6;
-                for (j6 = 0; j6 < _microphones.Count; j6++)
+                for (int i = 0; i < _microphones.Count; i++)
                 {
-                    _microphones[j6].Duck(currentDuckFunctions);
+                    _microphones[i].Duck(currentDuckFunctions);
                 }
             }
 
-            for (int j7 = 0; j7 < _asmList.Count; j7++)
+            for (int i = 0; i < _asmList.Count; i++)
             {
-                _asmList[j7].FadeIn();
+                _asmList[i].FadeIn();
             }
 
             // Handle Microphones
-            for (int k4 = 0; k4 < _microphones.Count; k4++)
+            for (int i = 0; i < _microphones.Count; i++)
             {
-                _microphones[k4].FadeIn();
+                _microphones[i].FadeIn();
             }
         }
         #endregion
@@ -479,13 +475,13 @@ namespace DuckerLibrary
         {
             get
             {
-                List<DuckerASC> asmList = new List<DuckerASC>();
-                foreach (DuckerASM session in _asmList)
+                List<DuckerASC> sessions = new List<DuckerASC>();
+                foreach (DuckerASM enumerator in _asmList)
                 {
-                    asmList.AddRange(session.AudioSessions);
+                    sessions.AddRange(enumerator.AudioSessions);
                 }
 
-                return asmList;
+                return sessions;
             }
         }
 
