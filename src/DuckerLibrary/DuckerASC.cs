@@ -652,13 +652,13 @@ namespace DuckerLibrary
                 if (DateTime.Now < _foStarted + new TimeSpan(0, 0, 0, 0, (int)(_dfTarget.Max(a => a.AttackLength) * (_dfTarget.Max(a => a.Length))))
                     && _lastDuck > DateTime.MinValue)
                 {
-                    var df = _dfTarget.Average(a => a.DuckPercent);
-                    float levelMid = Math.Min(_levelOrig, _maxVol) * df;
+                    var duckPercent = _dfTarget.Average(a => a.DuckPercent);
+                    float levelMid = Math.Min(_levelOrig, _maxVol) * duckPercent;
                     float levelFrom = _levelAtDuck - levelMid;
                     float pos = CalculateValueAt((float)(DateTime.Now - _foStarted).TotalMilliseconds / (_dfTarget.Max(a => a.Length)));
 
                     /*Transzformálás az eltérésre =*/
-                    float levelCurrent = levelMid + (pos - df) / (CalculateValueAt(0.0f) - df) * levelFrom;
+                    float levelCurrent = levelMid + (pos - duckPercent) / (CalculateValueAt(0.0f) - duckPercent) * levelFrom;
                     Volume = Limit(levelCurrent);
                     _levelCur = Volume;
                     return;
@@ -850,8 +850,7 @@ namespace DuckerLibrary
                 // The reduction rises linearly from MinReduction at level 0 to 1 − DuckPercent at
                 // level 1. Example: original 1, MinReduction 0.1, DuckPercent 0.3 and level 0.5
                 // give 1 − 0.1 − 0.5·0.6 = 0.6.
-                float dp = OriginalVolume * (1.0f - MinReduction - DynamicLevel() * (1.0f - tdf.DuckPercent - MinReduction));
-                tdf.DuckPercent = dp;
+                tdf.DuckPercent = OriginalVolume * (1.0f - MinReduction - DynamicLevel() * (1.0f - tdf.DuckPercent - MinReduction));
                 return tdf;
             }
             return _dfTrigger;

@@ -318,10 +318,10 @@ namespace DuckerLibrary
                 if (DateTime.Now < _foStarted + TimeSpan.FromMilliseconds((int)(_dfTarget.Max(a => a.AttackLength) * length))
                     && _lastDuck > DateTime.MinValue)
                 {
-                    float df = _dfTarget.Average(a => a.DuckPercent);
-                    float levelMid = Math.Min(_levelOrig, _maxVol) * df;
+                    float duckPercent = _dfTarget.Average(a => a.DuckPercent);
+                    float levelMid = Math.Min(_levelOrig, _maxVol) * duckPercent;
                     float levelFrom = _levelAtDuck - levelMid;
-                    float levelCurrent = levelMid + (CalculateValueAt(elapsed) - df) / (CalculateValueAt(0.0f) - df) * levelFrom;
+                    float levelCurrent = levelMid + (CalculateValueAt(elapsed) - duckPercent) / (CalculateValueAt(0.0f) - duckPercent) * levelFrom;
                     Volume = Limit(levelCurrent);
                     _levelCur = Volume;
                     return;
