@@ -35,16 +35,16 @@ namespace SelviTec
             InitializeComponent();
             this.labelSource.Visible = false;
 
-            List<object> l = new List<object>();
+            List<object> sources = new List<object>();
             if (mic != null && !mic.Trigger)
             {
-                l.Add(mic);
+                sources.Add(mic);
             }
 
-            l.AddRange(ascList.FindAll(a => !a.Trigger));
+            sources.AddRange(ascList.FindAll(a => !a.Trigger));
             // Assigning DataSource selects the first item, and LoadSettings reads that item. So
             // the list must be bound before the settings are loaded.
-            comboBox1.DataSource = l;
+            comboBox1.DataSource = sources;
 
             LoadSettings();
 
@@ -75,10 +75,10 @@ namespace SelviTec
             InitializeComponent();
             this.labelSource.Visible = false;
 
-            List<object> l = new List<object>();
-            l.AddRange(mics.FindAll(a => a != null && !a.Trigger).OrderBy(o => o.ToString()).ToList());
-            l.AddRange(ascList.FindAll(a => a != null && (!a.Trigger && (a.isActive || a.isInActive))).OrderBy(o => o.ToString()).ToList());
-            comboBox1.DataSource = l;
+            List<object> sources = new List<object>();
+            sources.AddRange(mics.FindAll(a => a != null && !a.Trigger).OrderBy(o => o.ToString()).ToList());
+            sources.AddRange(ascList.FindAll(a => a != null && (!a.Trigger && (a.isActive || a.isInActive))).OrderBy(o => o.ToString()).ToList());
+            comboBox1.DataSource = sources;
 
             LoadSettings();
 
@@ -123,7 +123,7 @@ namespace SelviTec
         {
             // The bar type is set before any source is read, so the level bar draws correctly even
             // when no source is selected.
-            peakBar1.Type = 3;
+            peakBar1.Type = UserControls.PeakBarType.TRIGGER;
             if (getSelectedSource() != null)
             {
                 if (getSelectedSource().GetType() == typeof(DuckerLibrary.DuckerASC))
@@ -152,7 +152,7 @@ namespace SelviTec
                     // Maps the threshold from 0..1 onto the track bar's 0..Maximum range. With
                     // Maximum 1000, a threshold of 0.25 gives 250. The cast truncates, so 0.2505
                     // also gives 250.
-                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * (float)this.noFocusTrackBar1.Maximum);
+                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * this.noFocusTrackBar1.Maximum);
 
                     this.checkBoxDynamic.Checked = t.DynamicOn;
                     this.customTrackBar1.RightVal = t.DynamicThreshold;
@@ -179,7 +179,7 @@ namespace SelviTec
                     this.radioButton1.Checked = t.DefaultTrigger;
                     this.peakSmoothingControl1.SetFilter(t.Filter);
 
-                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * (float)this.noFocusTrackBar1.Maximum);
+                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * this.noFocusTrackBar1.Maximum);
 
                     this.checkBoxDynamic.Checked = t.DynamicOn;
                     this.customTrackBar1.RightVal = t.DynamicThreshold;
@@ -195,41 +195,41 @@ namespace SelviTec
                     // A template stores its curves as flat fields, so DuckFunction objects are
                     // rebuilt here for the editors. The formulas are stored as ints and cast back
                     // to the enum.
-                    DuckFunction f1 = new DuckFunction(true);
-                    f1.AttackFormula = (Functions.Function.Formula)t.Peak_AttackFormula;
-                    f1.AttackLength = t.Peak_AttackLength;
-                    f1.AttackPower = t.Peak_AttackPower;
-                    f1.DuckPercent = t.Peak_DuckLevel;
-                    f1.Length = t.Peak_TotalLength;
-                    f1.LimitControl = t.Peak_LimitControl;
-                    f1.ReleaseFormula = (Functions.Function.Formula)t.Peak_ReleaseFormula;
-                    f1.ReleaseLength = t.Peak_ReleaseLength;
-                    f1.ReleasePower = t.Peak_ReleasePower;
-                    f1.ReleasePower2 = t.Peak_ReleasePower2;
-                    f1.SustainLength = t.Peak_SustainLength;
-                    this.abox1.Function = f1;
+                    DuckFunction peakFunction = new DuckFunction(true);
+                    peakFunction.AttackFormula = (Functions.Function.Formula)t.Peak_AttackFormula;
+                    peakFunction.AttackLength = t.Peak_AttackLength;
+                    peakFunction.AttackPower = t.Peak_AttackPower;
+                    peakFunction.DuckPercent = t.Peak_DuckLevel;
+                    peakFunction.Length = t.Peak_TotalLength;
+                    peakFunction.LimitControl = t.Peak_LimitControl;
+                    peakFunction.ReleaseFormula = (Functions.Function.Formula)t.Peak_ReleaseFormula;
+                    peakFunction.ReleaseLength = t.Peak_ReleaseLength;
+                    peakFunction.ReleasePower = t.Peak_ReleasePower;
+                    peakFunction.ReleasePower2 = t.Peak_ReleasePower2;
+                    peakFunction.SustainLength = t.Peak_SustainLength;
+                    this.abox1.Function = peakFunction;
 
-                    DuckFunction f2 = new DuckFunction(false);
-                    f2.AttackFormula = (Functions.Function.Formula)t.DF_AttackFormula;
-                    f2.AttackLength = t.DF_AttackLength;
-                    f2.AttackPower = t.DF_AttackPower;
-                    f2.DuckPercent = t.DF_DuckLevel;
-                    f2.Length = t.DF_TotalLength;
-                    f2.LimitControl = t.DF_LimitControl;
-                    f2.ReleaseFormula = (Functions.Function.Formula)t.DF_ReleaseFormula;
-                    f2.ReleaseLength = t.DF_ReleaseLength;
-                    f2.ReleasePower = t.DF_ReleasePower;
-                    f2.ReleasePower2 = t.DF_ReleasePower2;
-                    f2.SustainLength = t.DF_SustainLength;
-                    this.asRbox1.Function = f2;
+                    DuckFunction duckFunction = new DuckFunction(false);
+                    duckFunction.AttackFormula = (Functions.Function.Formula)t.DF_AttackFormula;
+                    duckFunction.AttackLength = t.DF_AttackLength;
+                    duckFunction.AttackPower = t.DF_AttackPower;
+                    duckFunction.DuckPercent = t.DF_DuckLevel;
+                    duckFunction.Length = t.DF_TotalLength;
+                    duckFunction.LimitControl = t.DF_LimitControl;
+                    duckFunction.ReleaseFormula = (Functions.Function.Formula)t.DF_ReleaseFormula;
+                    duckFunction.ReleaseLength = t.DF_ReleaseLength;
+                    duckFunction.ReleasePower = t.DF_ReleasePower;
+                    duckFunction.ReleasePower2 = t.DF_ReleasePower2;
+                    duckFunction.SustainLength = t.DF_SustainLength;
+                    this.asRbox1.Function = duckFunction;
 
                     this.radioButton1.Checked = t.DefaultTrigger;
 
-                    PeakFilter pf = new PeakFilter(false);
-                    pf.InputCoefficients = t.InputCoefficients;
-                    pf.Multiplier = t.Multiplier;
-                    pf.OutputCoefficients = t.OutputCoefficients;
-                    this.peakSmoothingControl1.SetFilter(pf);
+                    PeakFilter filter = new PeakFilter(false);
+                    filter.InputCoefficients = t.InputCoefficients;
+                    filter.Multiplier = t.Multiplier;
+                    filter.OutputCoefficients = t.OutputCoefficients;
+                    this.peakSmoothingControl1.SetFilter(filter);
 
                     this.checkBoxDynamic.Checked = t.DynamicOn;
                     this.customTrackBar1.RightVal = t.DynamicThreshold;
@@ -421,8 +421,7 @@ namespace SelviTec
                 else if (getSelectedSource().GetType() == typeof(DuckerLibrary.TemplateDASC))
                 {
                     // A template has no live audio, so its level is always drawn as zero.
-                    float f = 0f;
-                    peakBar1.Redraw(f, (getSelectedSource() as DuckerLibrary.TemplateDASC).TriggerThreshold);
+                    peakBar1.Redraw(0f, (getSelectedSource() as DuckerLibrary.TemplateDASC).TriggerThreshold);
                 }
                 else
                 {
@@ -442,17 +441,17 @@ namespace SelviTec
             {
                 if (getSelectedSource().GetType() == typeof(DuckerLibrary.DuckerASC))
                 {
-                    (getSelectedSource() as DuckerLibrary.DuckerASC).TriggerThreshold = (float)((double)this.noFocusTrackBar1.Value / (double)this.noFocusTrackBar1.Maximum);
+                    (getSelectedSource() as DuckerLibrary.DuckerASC).TriggerThreshold = (float)((double)this.noFocusTrackBar1.Value / this.noFocusTrackBar1.Maximum);
 
                 }
                 else if (getSelectedSource().GetType() == typeof(DuckerLibrary.Microphone))
                 {
-                    (getSelectedSource() as DuckerLibrary.Microphone).TriggerThreshold = (float)((double)this.noFocusTrackBar1.Value / (double)this.noFocusTrackBar1.Maximum);
+                    (getSelectedSource() as DuckerLibrary.Microphone).TriggerThreshold = (float)((double)this.noFocusTrackBar1.Value / this.noFocusTrackBar1.Maximum);
 
                 }
                 else if (getSelectedSource().GetType() == typeof(DuckerLibrary.TemplateDASC))
                 {
-                    (getSelectedSource() as DuckerLibrary.TemplateDASC).TriggerThreshold = (float)((double)this.noFocusTrackBar1.Value / (double)this.noFocusTrackBar1.Maximum);
+                    (getSelectedSource() as DuckerLibrary.TemplateDASC).TriggerThreshold = (float)((double)this.noFocusTrackBar1.Value / this.noFocusTrackBar1.Maximum);
 
                 }
                 else
@@ -485,7 +484,7 @@ namespace SelviTec
                     DuckerLibrary.DuckerASC t = getSelectedSource() as DuckerLibrary.DuckerASC;
 
                     // The same 0..1 to 0..Maximum mapping as in LoadSettings.
-                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * (float)this.noFocusTrackBar1.Maximum);
+                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * this.noFocusTrackBar1.Maximum);
                     this.customTrackBar1.RightVal = t.DynamicThreshold;
                     this.customTrackBar1.LeftVal = t.TriggerThreshold;
 
@@ -502,7 +501,7 @@ namespace SelviTec
                 {
                     DuckerLibrary.Microphone t = getSelectedSource() as DuckerLibrary.Microphone;
 
-                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * (float)this.noFocusTrackBar1.Maximum);
+                    this.noFocusTrackBar1.Value = (int)(t.TriggerThreshold * this.noFocusTrackBar1.Maximum);
 
                     this.customTrackBar1.RightVal = t.DynamicThreshold;
                     this.customTrackBar1.LeftVal = t.TriggerThreshold;
