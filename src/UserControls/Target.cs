@@ -32,8 +32,8 @@ namespace UserControls
             this.DoubleBuffered = true;
 
             // Bar 1 shows and edits the volume range; bar 2 shows the peak against the threshold.
-            peakBar1.Type = (int)PeakBarType.VolumeBar;
-            peakBar2.Type = (int)PeakBarType.DuckerBar;
+            peakBar1.Type = PeakBarType.VolumeBar;
+            peakBar2.Type = PeakBarType.DuckerBar;
         }
 
         public Target(DuckerASC asc)
@@ -42,19 +42,19 @@ namespace UserControls
             SetASC(asc);
         }
 
-        public Target(Microphone asc)
+        public Target(Microphone mic)
         {
             Common();
-            SetMicrophone(asc);
+            SetMicrophone(mic);
         }
 
-        public Target(TemplateDASC asc)
+        public Target(TemplateDASC template)
         {
             _isTemplate = true;
             // Marks the template as kept; SetFalse clears this when the row is removed.
-            asc.Save = true;
+            template.Save = true;
             Common();
-            _template = asc;
+            _template = template;
             label1.Text = _template.DisplayName;
             onOffButton1.IsOn = _template.TargetOn;
             // Thresholds are fractions 0..1 stored on a 0..1000 track bar, so 0.25 shows as 250.
@@ -94,9 +94,9 @@ namespace UserControls
             }
         }
 
-        private void SetMicrophone(Microphone asc)
+        private void SetMicrophone(Microphone mic)
         {
-            _mic = asc;
+            _mic = mic;
             if (_mic != null)
             {                
                 _isTemplate = false;
@@ -271,15 +271,15 @@ namespace UserControls
             if (_asc != null)
             {
                 // Converts back to a 0..1 fraction: 250 / 1000 = 0.25.
-                _asc.DuckThreshold = (float)trackBar1.Value / (float)trackBar1.Maximum;
+                _asc.DuckThreshold = (float)trackBar1.Value / trackBar1.Maximum;
             }
             else if (_mic != null)
             {
-                _mic.DuckThreshold = (float)trackBar1.Value / (float)trackBar1.Maximum;
+                _mic.DuckThreshold = (float)trackBar1.Value / trackBar1.Maximum;
             }
             if (_template != null)
             {
-                _template.DuckThreshold = (float)trackBar1.Value / (float)trackBar1.Maximum;
+                _template.DuckThreshold = (float)trackBar1.Value / trackBar1.Maximum;
             }
         }
 

@@ -43,26 +43,26 @@ namespace UserControls
             this.label1.Text = name;
         }
 
-        public Trigger(Microphone asc)
+        public Trigger(Microphone mic)
         {
             this.Common();
-            this.SetMicrophone(asc);
+            this.SetMicrophone(mic);
         }
 
         /// <summary>
         /// A template panel has no live level. It keeps the template's saved settings and shows the
         /// "na" image until a real source attaches through SetSource.
         /// </summary>
-        public Trigger(TemplateDASC asc)
+        public Trigger(TemplateDASC template)
         {
             _isTemplate = true;
 
             // Marks the template to be saved while its panel exists; SetFalse clears this when the
             // panel is removed.
-            asc.Save = true;
+            template.Save = true;
 
             Common();
-            _template = asc;
+            _template = template;
 
             onOffButton1.IsOn = _template.TriggerOn;
 
@@ -106,9 +106,9 @@ namespace UserControls
             }
         }
 
-        private void SetMicrophone(Microphone asc)
+        private void SetMicrophone(Microphone mic)
         {
-            _mic = asc;
+            _mic = mic;
 
             if (_mic != null)
             {
