@@ -26,19 +26,16 @@ namespace UserControls
         /// </summary>
         public void addTarget(Target t)
         {
-            UserControl target = _controlList.FirstOrDefault(a => (a as Target).Identifier == t.Identifier);
-            Target tar = null;
-            if (target != null)
-                tar = target as Target;
-            if (tar == null)
+            Target existing = _controlList.FirstOrDefault(a => (a as Target).Identifier == t.Identifier) as Target;
+            if (existing == null)
             {
                 AddTargetBase(t);
             }
             else
             {
-                if (tar != null && tar.IsTemplate)
+                if (existing != null && existing.IsTemplate)
                 {
-                    tar.SetSource(t.Source);
+                    existing.SetSource(t.Source);
                 }
             }
         }
@@ -61,8 +58,7 @@ namespace UserControls
             // i--, i++ leaves i at 0, since each removal shifts the next row into slot 0.
             for (int i = 0; i < _controlList.Count; i--, i++)
             {
-                Target thisTarget = (_controlList[i] as Target);
-                thisTarget.Remove();
+                (_controlList[i] as Target).Remove();
             }
             Logger.Log.AddEntry("Targets cleared.");
             // Layout is rechecked once after all rows are gone rather than per removal.

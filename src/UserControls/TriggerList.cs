@@ -22,19 +22,15 @@ namespace UserControls
         public void addTrigger(Trigger t)
         {
             // Every entry in _controlList is assumed to be a Trigger.
-            var ctrl = _controlList.FirstOrDefault(a => (a as Trigger).Identifier == t.Identifier);
-
-            Trigger dt = null;
-            if (ctrl != null)
-                dt = ctrl as Trigger;
+            Trigger existing = _controlList.FirstOrDefault(a => (a as Trigger).Identifier == t.Identifier) as Trigger;
 
             // With no match the new panel is added. A matching template panel takes over the new
             // source and t itself is dropped. A matching live panel leaves t unused.
-            if (dt == null)
+            if (existing == null)
                 AddTriggerBase(t);
-            else if (dt != null && dt.IsTemplate)
+            else if (existing != null && existing.IsTemplate)
             {
-                dt.SetSource(t.Source);
+                existing.SetSource(t.Source);
             }                
         }
 

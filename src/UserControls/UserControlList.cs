@@ -165,7 +165,7 @@ namespace UserControls
             // position scrolls exactly diff pixels. With the defaults 100 and 10 and diff = 8,
             // value 91 gives 8 * 91 / 91 = 8.
             if (diff > 0)
-                this.offset = (int)((double)diff * vScrollBar1.Value/((double)vScrollBar1.Maximum - ((double)vScrollBar1.LargeChange - 1)));
+                this.offset = (int)((double)diff * vScrollBar1.Value/(vScrollBar1.Maximum - (vScrollBar1.LargeChange - 1)));
             else
                 this.offset = 0;
         }
