@@ -28,7 +28,7 @@ namespace UserControls
             this.label1.Size = new System.Drawing.Size(35, 13);
             this.label1.TabIndex = 2;
             this.label1.Text = "label1";
-            this.label1.DoubleClick += new System.EventHandler(this.pictureBox2_DoubleClick);
+            this.label1.DoubleClick += new System.EventHandler(this.RotaryButton_DoubleClick);
             // 
             // RotaryButton
             // 
@@ -39,7 +39,7 @@ namespace UserControls
             this.Size = new System.Drawing.Size(159, 160);
             this.Load += new System.EventHandler(this.RotaryButton_Load);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.RotaryButton_Paint);
-            this.DoubleClick += new System.EventHandler(this.pictureBox2_DoubleClick);
+            this.DoubleClick += new System.EventHandler(this.RotaryButton_DoubleClick);
             this.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.RotaryButton_MouseDoubleClick);
             this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.RotaryButton_MouseDown);
             this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.RotaryButton_MouseMove);

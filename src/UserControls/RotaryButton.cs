@@ -9,8 +9,7 @@ namespace UserControls
     public partial class RotaryButton : UserControl
     {
         /// <summary>
-        /// Upper end of the knob's range; drag and angle math below hardcode 1000, so changing this
-        /// alone desyncs the label percentage from the arc.
+        /// Upper end of the knob's range.
         /// </summary>
         public static int MaxValue = 1000;
 
@@ -153,7 +152,7 @@ namespace UserControls
             if (_angle >= 45 && _angle <= 315)
             {
                 // Linear over the sweep: 180° gives (180 - 45) * 1000 / 270 = 500.
-                _value = (int) (1000 * (_angle - 45) / 270);
+                _value = (int) (MaxValue * (_angle - 45) / 270);
             }
             else if (_angle <= 45)
             {
@@ -170,7 +169,7 @@ namespace UserControls
         private void CalculateAngle()
         {
             // Inverse of the sweep mapping: value 500 gives 45 + 135 = 180°.
-            _angle = 45 + _value * 270 / 1000.0;
+            _angle = 45 + _value * 270 / (double)MaxValue;
         }
 
         public delegate void ChangedEventHandler(object sender, int value);
@@ -187,7 +186,7 @@ namespace UserControls
             int distance = _origin.Y - mousePosition.Y;
             // Relative to the value at mouse-down, so the knob does not jump to where the pointer
             // is.
-            _value = Math.Min(Math.Max(_originalValue + distance * 5, 0), 1000);
+            _value = Math.Min(Math.Max(_originalValue + distance * 5, _minValue), MaxValue);
         }
 
         #endregion
@@ -239,7 +238,7 @@ namespace UserControls
             }
         }
         #endregion
-        private void pictureBox2_DoubleClick(object sender, EventArgs e)
+        private void RotaryButton_DoubleClick(object sender, EventArgs e)
         {
             _value = _setValue;
             CalculateAngle();
@@ -324,7 +323,7 @@ namespace UserControls
                     // arc.
                     g.FillPie(brush, new Rectangle(0, 0, width, height), 135, (int)_angle - 45);
                     float size = 0.08f * width;
-                    float red = 0.39f*width;
+                    float radius = 0.39f*width;
                     float centerX = width / 2f;
                     // Uses width, not height, so it matches the centre only on a square control;
                     // the value is reassigned before use below.
@@ -333,15 +332,15 @@ namespace UserControls
                     float sgoal = height;
                     // Inset as a fraction of the size on each side, so the rim ellipse covers the
                     // middle 89% and the coloured ring shows around it.
-                    float f = 0.055f;
+                    float inset = 0.055f;
                     using (LinearGradientBrush lgb = new LinearGradientBrush(new PointF(centerX, sgoal), new PointF(centerX, fgoal), 
-                        Color.FromArgb(200, 200, 200), Color.FromArgb(120, 120, 120))) { g.FillEllipse(lgb, new RectangleF(f*width, f*height, (1-2*f)*width, (1-2*f)*height)); }
+                        Color.FromArgb(200, 200, 200), Color.FromArgb(120, 120, 120))) { g.FillEllipse(lgb, new RectangleF(inset*width, inset*height, (1-2*inset)*width, (1-2*inset)*height)); }
                     using (LinearGradientBrush lgb = new LinearGradientBrush(new PointF(centerX, fgoal), new PointF(centerX, sgoal),
-                        Color.FromArgb(250, 250, 250), Color.FromArgb(150, 150, 150))) { g.FillEllipse(lgb, new RectangleF(width/2 - red, height/2 - red, 2*red, 2*red)); }
-                    // The indicator dot rides a circle of radius red; +90 aligns the GDI+ angle
+                        Color.FromArgb(250, 250, 250), Color.FromArgb(150, 150, 150))) { g.FillEllipse(lgb, new RectangleF(width/2 - radius, height/2 - radius, 2*radius, 2*radius)); }
+                    // The indicator dot rides a circle of that radius; +90 aligns the GDI+ angle
                     // origin with the knob's angle, which starts at the bottom.
-                    centerX = (float)(width / 2f + red * Math.Cos(2 * Math.PI * (_angle + 90) / 360) - size / 2);
-                    centerY = (float)(height / 2f + red * Math.Sin(2 * Math.PI * (_angle + 90) / 360) - size / 2);
+                    centerX = (float)(width / 2f + radius * Math.Cos(2 * Math.PI * (_angle + 90) / 360) - size / 2);
+                    centerY = (float)(height / 2f + radius * Math.Sin(2 * Math.PI * (_angle + 90) / 360) - size / 2);
                     g.FillEllipse(brush, centerX, centerY, size, size);
                 }
             }
