@@ -12,7 +12,7 @@ namespace UserControls
         bool bound=false;
 
         Timer _timer = new Timer();
-        Rectangle bounds1=new Rectangle();
+        Rectangle panelBounds=new Rectangle();
         int buttonSpeed=5;
 
         private System.ComponentModel.IContainer components = null;
@@ -115,9 +115,9 @@ namespace UserControls
 
         private void _timer_Tick(object sender, EventArgs e)
         {
-            bounds1.Location = panel1.PointToScreen(Point.Empty);
-            bounds1.Size = panel1.Size;
-            if (bound == true && bounds1.Contains(Cursor.Position)==true)
+            panelBounds.Location = panel1.PointToScreen(Point.Empty);
+            panelBounds.Size = panel1.Size;
+            if (bound == true && panelBounds.Contains(Cursor.Position)==true)
             {
                 if (buttonUnbind.Location.X+buttonSpeed <= textBox1.Location.X+textBox1.Size.Width+3)
                 {
@@ -131,7 +131,7 @@ namespace UserControls
                     
                 }
             }
-            else if (bounds1.Contains(Cursor.Position) == false)
+            else if (panelBounds.Contains(Cursor.Position) == false)
             {
                 if (buttonUnbind.Location.X > textBox1.Location.X+textBox1.Width-buttonUnbind.Width)
                 {
