@@ -33,7 +33,7 @@ namespace UserControls
             }
             else
             {
-                if (existing != null && existing.IsTemplate)
+                if (existing.IsTemplate)
                 {
                     existing.SetSource(t.Source);
                 }

@@ -28,7 +28,7 @@ namespace UserControls
             // source and t itself is dropped. A matching live panel leaves t unused.
             if (existing == null)
                 AddTriggerBase(t);
-            else if (existing != null && existing.IsTemplate)
+            else if (existing.IsTemplate)
             {
                 existing.SetSource(t.Source);
             }                
