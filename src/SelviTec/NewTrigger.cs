@@ -410,13 +410,13 @@ namespace SelviTec
                 if (getSelectedSource().GetType() == typeof(DuckerLibrary.DuckerASC))
                 {
 
-                    float f = Math.Max(Math.Min((getSelectedSource() as DuckerLibrary.DuckerASC).Peak, 1f), 0f);
-                    peakBar1.Redraw(f, (getSelectedSource() as DuckerLibrary.DuckerASC).TriggerThreshold);
+                    float peak = Math.Max(Math.Min((getSelectedSource() as DuckerLibrary.DuckerASC).Peak, 1f), 0f);
+                    peakBar1.Redraw(peak, (getSelectedSource() as DuckerLibrary.DuckerASC).TriggerThreshold);
                 }
                 else if (getSelectedSource().GetType() == typeof(DuckerLibrary.Microphone))
                 {
-                    float f = Math.Max(Math.Min((getSelectedSource() as DuckerLibrary.Microphone).Peak, 1f), 0f);
-                    peakBar1.Redraw(f, (getSelectedSource() as DuckerLibrary.Microphone).TriggerThreshold);
+                    float peak = Math.Max(Math.Min((getSelectedSource() as DuckerLibrary.Microphone).Peak, 1f), 0f);
+                    peakBar1.Redraw(peak, (getSelectedSource() as DuckerLibrary.Microphone).TriggerThreshold);
                 }
                 else if (getSelectedSource().GetType() == typeof(DuckerLibrary.TemplateDASC))
                 {
